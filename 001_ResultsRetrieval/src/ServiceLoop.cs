@@ -1,0 +1,67 @@
+/*
+ * Runs the polling routine repeatedly until cancellation, each time on a fresh PollInstruments,
+ * bounding each wait and padding every cycle to at least the forced sleep.
+ */
+using Cannonlog;
+
+namespace ResultsRetrieval
+{
+    public static class ServiceLoop
+    {
+        private const int forcedSleepMs = 30000;
+        private const int mainRoutineTimeoutMs = 90000;
+
+        public static bool PollInstrumentTask()
+        {
+            PollInstruments pollInstruments = new PollInstruments();
+            return pollInstruments.Run();
+        }
+
+        public static async Task StartThread(CancellationToken stoppingToken)
+        {
+            while (!stoppingToken.IsCancellationRequested)
+            {
+                WithinTheWhileLoop(PollInstrumentTask, forcedSleepMs, mainRoutineTimeoutMs);
+            }
+        }
+
+        /// <summary>
+        /// Returns true whenever the routine finished within the timeout, whatever it returned. A
+        /// timed-out task is not stopped and may still be running when the next cycle starts. If
+        /// the routine throws, Wait rethrows it as an AggregateException.
+        /// </summary>
+        public static bool WithinTheWhileLoop(Func<bool> mainRoutine, int forcedSleepMs, int mainRoutineTimeoutMs)
+        {
+            DateTime beforeMainRoutineMs = DateTime.Now;
+            Log.Info("\n*********************** RESULTS RETRIEVAL *************************");
+            Log.Info("\n*********************** MAIN ROUTINE START *************************");
+
+            Task<bool> mainRoutineTask = Task.Run(() => mainRoutine());
+
+            bool mainRoutineSuccess;
+
+            if (mainRoutineTask.Wait(mainRoutineTimeoutMs))
+            {
+                Log.Info("Main routine success.");
+                mainRoutineSuccess = true;
+            }
+            else
+            {
+                Log.Error("Main routine timed out.");
+                mainRoutineSuccess = false;
+            }
+
+            TimeSpan timeElapsedInMs = DateTime.Now - beforeMainRoutineMs;
+            // A routine taking 12000 ms leaves 18000 ms of sleep; past 30000 ms, no sleep happens.
+            int remainingSleepMs = forcedSleepMs - (int)timeElapsedInMs.TotalMilliseconds;
+
+            if (remainingSleepMs > 0)
+            {
+                Log.Info($"Remaining ms: {remainingSleepMs}");
+                Thread.Sleep(remainingSleepMs);
+            }
+
+            return mainRoutineSuccess;
+        }
+    }
+}
