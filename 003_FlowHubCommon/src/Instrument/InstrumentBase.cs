@@ -63,7 +63,7 @@ namespace FlowHubCommon.Instrument
         {
             return connection.InstrumentType switch
             {
-                InstrumentTypes.UltraVIS => new Adapters.UltraVisAdapter(connection),
+                InstrumentTypes.UltraVis => new Adapters.UltraVisAdapter(connection),
                 InstrumentTypes.UltraVisSimulator => new Adapters.UltraVisSimulatorAdapter(connection),
                 InstrumentTypes.CAV5 => new Adapters.CAV5Adapter(connection),
                 InstrumentTypes.CAV5Simulator => new Adapters.CAV5SimulatorAdapter(connection),

@@ -5,12 +5,26 @@ namespace FlowHubCommon.Models
 {
     public enum InstrumentTypes //list of different kinematic analyzers supported
     {
-        UltraVIS,
+        UltraVis,
 
         UltraVisSimulator,
 
         CAV5,
 
-        CAV5Simulator
+        CAV5Simulator,
+
+        None,
+
+        BeckmanCoulter,
+
+        Cytoflex,
+
+        UltraVisOld,
+
+        CAV5Old,
+
+        VF,
+
+        ASTM
     }
 }
