@@ -8,6 +8,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json;
 using FlowHubCommon.Models;
 using Cannonlog;
 
@@ -15,7 +16,7 @@ namespace FlowHubCommon;
 public class VIHelper
 {
     private readonly BlackListFile blackListFile = new(@"c:\ProgramData\DaldaTec\FlowHub\BlackList.json");
-    private readonly VITable vITable = new();
+    private readonly VITable vITable = JsonSerializer.Deserialize<VITable>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "VITable.json")))!;
     public List<VIModel> FindMatches(List<SamplesToMatch> samplesAtHighTemp, List<SamplesToMatch> samplesAtLowTemp, bool updateBlackList, Settings settings, out BlackList blackList)
     {
         Log.Info($"Finding Matches");

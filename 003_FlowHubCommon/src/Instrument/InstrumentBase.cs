@@ -317,9 +317,9 @@ namespace FlowHubCommon.Instrument
             List<string> strings = [];
             foreach (DataField dataField in dataSchema)
             {
-                // Every schema name, CustomText ones included, needs a matching property of T,
-                // because First throws when GetUserDefinedPropertyInfos left it out.
-                PropertyInfo propertyInfo = propertyInfos.First(pInfo => pInfo.Name == dataField.Name);
+                // A schema name with no property of T, such as a CustomText field's, finds none
+                // here; only the CustomText case below runs without it.
+                PropertyInfo propertyInfo = propertyInfos.FirstOrDefault(pInfo => pInfo.Name == dataField.Name);
                 // Double and DateTime cast the boxed value directly, so the field type must match
                 // the property type or the cast throws. DateTime is shifted to local time and
                 // printed in the current culture's default format, and CustomText writes the
