@@ -58,6 +58,8 @@ namespace FlowHubGUI
             VIMatch vIMatch = new VIMatch(new VMVIMatch(vmInstruments,settingsFile));
             VIMatchFrame.Content = vIMatch;
 
+            AboutFrame.Content = new About();
+
             // Retrieves data from the instruments
             var source = new CancellationTokenSource();
             // Retrieval runs on a thread-pool thread so the UI thread stays responsive, and the

@@ -54,25 +54,25 @@ public partial class OutputFormat : Page
     }
 
     /// <summary>
-    /// Opens the popup that matches the field type: AreaCount uses PopupVisibility, while
-    /// Determination and MetaData have their own popups; other types do nothing. The field goes
+    /// Opens the popup that matches the field type: Double uses PopupVisibility, while Object (the
+    /// list fields) and CustomText have their own popups; other types do nothing. The field goes
     /// into DragDataField because the Confirm handlers edit that value.
     /// </summary>
     private void ActiveDataFieldCardMouseDoubleClick(object sender, MouseButtonEventArgs e)
     {
         var dataField = ((DataFieldCard)sender).DataField;
-        if (dataField.Type == DataField.FieldType.AreaCount)
+        if (dataField.Type == DataField.FieldType.Double)
         {
             viewModel.DragDataField.Unboxed = dataField;
             viewModel.PopupVisibility.Unboxed = Visibility.Visible;
         }
 
-        if (dataField.Type == DataField.FieldType.Determination)
+        if (dataField.Type == DataField.FieldType.Object)
         {
             viewModel.DragDataField.Unboxed = dataField;
             viewModel.DeterminationPopupVisibility.Unboxed = Visibility.Visible;
         }
-        if (dataField.Type == DataField.FieldType.MetaData)
+        if (dataField.Type == DataField.FieldType.CustomText)
         {
             viewModel.DragDataField.Unboxed = dataField;
             viewModel.MetaDataPopupVisibility.Unboxed = Visibility.Visible;

@@ -17,7 +17,7 @@ using System.Reflection;
 using System.Text;
 using System.Timers;
 using System.Windows;
-using Fennotor;
+using Cannonlog;
 using Database;
 using FlowHubCommon;
 using FlowHubCommon.Models;
@@ -327,7 +327,7 @@ namespace FlowHubGUI.ViewModel
 
         /// <summary>
         /// Changes the passed sample in place and returns the same instance. Only properties named
-        /// in the schema are touched. Number fields are rounded by formatting and parsing back, so
+        /// in the schema are touched. Double fields are rounded by formatting and parsing back, so
         /// 1.23456 at 2 decimals stores 1.23. The cast requires those properties to be doubles.
         /// </summary>
         private static DashboardSample GetFormattedSample(DashboardSample sample, List<DataField> dataSchema, List<PropertyInfo> propertyInfos)
@@ -341,13 +341,13 @@ namespace FlowHubGUI.ViewModel
                     continue;
                 }
 
-                if (dataField.Type == DataField.FieldType.Number)
+                if (dataField.Type == DataField.FieldType.Double)
                 {
                     string formattedDouble = FormattedDouble(dataField.IsUsingSigFigs, dataField.DecimalPlaces, (double)propInfo.GetValue(sample)!);
                     propInfo.SetValue(sample, double.Parse(formattedDouble));
                 }
 
-                // This is a separate check from the Number case, so a field is handled as DateTime
+                // This is a separate check from the Double case, so a field is handled as DateTime
                 // or as one of the lists, never both.
                 if (dataField.Type == DataField.FieldType.DateTime)
                 {

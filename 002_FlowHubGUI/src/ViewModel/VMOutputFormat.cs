@@ -300,7 +300,7 @@ public class VMOutputFormat : ObservableObject
 
     /// <summary>
     /// Classifies a property by its runtime value on a freshly built sample, not by its declared
-    /// type. Enum and uint values count as Integer, other non-null values as Unknown, and a
+    /// type. Enum and uint values count as Integer, other non-null values as Object, and a
     /// property whose default value is null throws NotImplementedException.
     /// </summary>
     static DataField.FieldType GetFieldType(object x) =>
@@ -309,11 +309,11 @@ public class VMOutputFormat : ObservableObject
             string => DataField.FieldType.String,
             int => DataField.FieldType.Integer,
             double => DataField.FieldType.Double,
-            bool => DataField.FieldType.Boolean,
+            bool => DataField.FieldType.Bool,
             DateTime => DataField.FieldType.DateTime,
             Enum => DataField.FieldType.Integer,
             uint => DataField.FieldType.Integer,
-            not null => DataField.FieldType.Unknown,
+            not null => DataField.FieldType.Object,
             _ => throw new NotImplementedException()
         };
 

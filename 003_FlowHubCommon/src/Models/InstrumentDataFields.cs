@@ -33,6 +33,7 @@ public class DataField
         Bool,
         DateTime,
         Object,
-        CustomText
+        CustomText,
+        Image
     }
 }
