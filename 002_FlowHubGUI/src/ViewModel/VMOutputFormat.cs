@@ -116,7 +116,7 @@ public class VMOutputFormat : ObservableObject
 
         AllInstrumentTypesAsString = new ObservableCollection<string>
         {
-            "UltraVIS"
+            "UltraVis"
         };
         // Enum ToString gives the member name, so this holds "UltraVis".
         SelectedInstrumentTypeAsString.Unboxed = ActiveInstrument.Unboxed.ToString();
