@@ -13,35 +13,53 @@ namespace ResultsRetrieval
         /// substring. Wanted, but a different header present: replace it. Wanted and none present:
         /// prepend. Unwanted but present: drop the first line. An identical header, or none wanted
         /// and none present, leaves the file alone. A new file gets the headers, possibly empty,
-        /// followed by the text.
+        /// followed by the text. A file that can't be read or rewritten returns false before the
+        /// text is added.
         /// </summary>
         public static bool AppendToFile(string fullFilePath, string text, string headers, List<string> fields)
         {
             Log.Info("Attempting to append data to file...");
             if (File.Exists(fullFilePath))
             {
-                string[] lines = File.ReadAllLines(fullFilePath);
+                string[] lines;
+                try
+                {
+                    lines = File.ReadAllLines(fullFilePath);
+                }
+                catch (Exception ex)
+                {
+                    Log.Info("Failed reading file\n" + ex.Message);
+                    return false;
+                }
                 string firstLine = lines.Length > 0 ? lines[0] : "";
 
                 bool headersIncluded = fields.Any(s => firstLine.Contains(s));
                 bool headersSetToGenerate = headers != "";
-                bool sameHeader = (headers == firstLine);
+                bool sameHeader = (headers.TrimEnd('\n') == firstLine);
 
                 // If we have to add and remove the header at the same time, then just delete and append the header
                 if (headersSetToGenerate && headersIncluded && !sameHeader)
                 {
-                    OverwriteFileRemoveHeaders(fullFilePath);
-                    OverwriteFileAddHeaders(fullFilePath, headers);
+                    if (!OverwriteFileRemoveHeaders(fullFilePath) || !OverwriteFileAddHeaders(fullFilePath, headers))
+                    {
+                        return false;
+                    }
                 }
                 // Add a header to a file without a header
                 else if (headersSetToGenerate && !headersIncluded)
                 {
-                    OverwriteFileAddHeaders(fullFilePath, headers);
+                    if (!OverwriteFileAddHeaders(fullFilePath, headers))
+                    {
+                        return false;
+                    }
                 }
                 // Remove a header from a file with a header
                 else if (!headersSetToGenerate && headersIncluded)
                 {
-                    OverwriteFileRemoveHeaders(fullFilePath);
+                    if (!OverwriteFileRemoveHeaders(fullFilePath))
+                    {
+                        return false;
+                    }
                 }
 
                 return AddToFile(fullFilePath, text);
@@ -69,8 +87,8 @@ namespace ResultsRetrieval
             }
         }
         /// <summary>
-        /// Reads the whole file, deletes it and writes the headers plus the old text back; any
-        /// exception returns false.
+        /// Reads the whole file and writes the headers plus the old text over it; any exception
+        /// returns false.
         /// </summary>
         private static bool OverwriteFileAddHeaders(string fullFilePath, string headers)
         {
@@ -79,8 +97,7 @@ namespace ResultsRetrieval
                 string tempText = File.ReadAllText(fullFilePath);
                 string fullText = headers + tempText;
 
-                File.Delete(fullFilePath);
-                File.AppendAllText(fullFilePath, fullText);
+                File.WriteAllText(fullFilePath, fullText);
                 Log.Info("Successfully replaced file.");
                 return true;
             }
@@ -102,8 +119,7 @@ namespace ResultsRetrieval
                 lines.RemoveAt(0);
                 string fullText = string.Join("\n", lines) + "\n";
 
-                File.Delete(fullFilePath);
-                File.AppendAllText(fullFilePath, fullText);
+                File.WriteAllText(fullFilePath, fullText);
                 Log.Info("Successfully replaced file.");
                 return true;
             }

@@ -27,8 +27,8 @@ namespace ResultsRetrieval
 
         /// <summary>
         /// Returns true whenever the routine finished within the timeout, whatever it returned. A
-        /// timed-out task is not stopped and may still be running when the next cycle starts. If
-        /// the routine throws, Wait rethrows it as an AggregateException.
+        /// timed-out task is not stopped and may still be running when the next cycle starts. A
+        /// routine that throws is logged and returns false, so the loop goes on.
         /// </summary>
         public static bool WithinTheWhileLoop(Func<bool> mainRoutine, int forcedSleepMs, int mainRoutineTimeoutMs)
         {
@@ -40,14 +40,22 @@ namespace ResultsRetrieval
 
             bool mainRoutineSuccess;
 
-            if (mainRoutineTask.Wait(mainRoutineTimeoutMs))
+            try
             {
-                Log.Info("Main routine success.");
-                mainRoutineSuccess = true;
+                if (mainRoutineTask.Wait(mainRoutineTimeoutMs))
+                {
+                    Log.Info("Main routine success.");
+                    mainRoutineSuccess = true;
+                }
+                else
+                {
+                    Log.Error("Main routine timed out.");
+                    mainRoutineSuccess = false;
+                }
             }
-            else
+            catch (AggregateException ex)
             {
-                Log.Error("Main routine timed out.");
+                Log.Error("Main routine failed.\n" + ex.InnerException);
                 mainRoutineSuccess = false;
             }
 

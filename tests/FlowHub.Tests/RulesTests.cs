@@ -15,14 +15,21 @@ public class RulesTests
         File.WriteAllText("a.csv", "Oil A,1.00\n");
         File.WriteAllText("b.csv", "Name,\nOil A,1.00\n");
         File.WriteAllText("c.csv", "Name,\nOil A,1.00\n");
+        File.WriteAllText("d.csv", "Name,Viscosity,\nOil A,1.00\r\n");
 
         Assert.True(SamplesOutput.AppendToFile("a.csv", "Oil B,2.00\n", "Name,Viscosity,\n", fields));
         Assert.True(SamplesOutput.AppendToFile("b.csv", "Oil B,2.00\n", "Name,Viscosity,\n", fields));
         Assert.True(SamplesOutput.AppendToFile("c.csv", "Oil B,2.00\n", "", fields));
+        Assert.True(SamplesOutput.AppendToFile("d.csv", "Oil B,2.00\r\n", "Name,Viscosity,\n", fields));
+        using (new FileStream("c.csv", FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+        {
+            Assert.False(SamplesOutput.AppendToFile("c.csv", "Oil C,3.00\n", "", fields));
+        }
 
         Assert.Equal(["Name,Viscosity,", "Oil A,1.00", "Oil B,2.00"], File.ReadAllLines("a.csv"));
         Assert.Equal(["Name,Viscosity,", "Oil A,1.00", "Oil B,2.00"], File.ReadAllLines("b.csv"));
         Assert.Equal(["Oil A,1.00", "Oil B,2.00"], File.ReadAllLines("c.csv"));
+        Assert.Equal("Name,Viscosity,\nOil A,1.00\r\nOil B,2.00\r\n", File.ReadAllText("d.csv"));
     }
 
     [Fact]
@@ -69,9 +76,10 @@ public class RulesTests
     }
 
     [Fact]
-    public void WithinTheWhileLoopIsFalsePastItsTimeout()
+    public void WithinTheWhileLoopIsFalsePastItsTimeoutOrWhenTheRoutineThrows()
     {
         Assert.False(ServiceLoop.WithinTheWhileLoop(() => { Thread.Sleep(2000); return true; }, 0, 100));
+        Assert.False(ServiceLoop.WithinTheWhileLoop(() => throw new IOException("Instrument unreachable"), 0, 2000));
         Assert.True(ServiceLoop.WithinTheWhileLoop(() => false, 0, 2000));
     }
 }
