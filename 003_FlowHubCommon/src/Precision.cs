@@ -6,11 +6,10 @@ namespace FlowHubCommon;
 public static class Precision
 {
     /// <summary>
-    /// double.Epsilon is the smallest positive double. With this default, only a difference of zero
-    /// passes the tolerance test.
+    /// The default tolerances pass a rounding error, not a difference a measurement would show.
     /// </summary>
-    public const double DOUBLE_EPSILON = double.Epsilon;
-    public const float FLOAT_EPSILON = float.Epsilon;
+    public const double DOUBLE_EPSILON = 1e-9;
+    public const float FLOAT_EPSILON = 1e-5f;
     public static bool AlmostEquals(this double a, double b, double epsilon = DOUBLE_EPSILON)
     {
         if (a == b)

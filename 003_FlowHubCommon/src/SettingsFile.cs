@@ -2,7 +2,8 @@
  * Loads the settings JSON file and hands the result to subscribers through an event instead of
  * returning it, and writes settings back as indented JSON. Subscribers must be attached through
  * SubscribeToOnLoadSettings before LoadSettings runs, or the loaded value reaches no one. On a
- * missing file or any exception, subscribers receive freshly constructed default settings.
+ * missing file or a file that can't be read, subscribers receive freshly constructed default
+ * settings; an exception a subscriber throws on loaded settings goes on to the caller.
  */
 using Cannonlog;
 using FlowHubCommon.Models;
@@ -21,6 +22,7 @@ public class SettingsFile
     public void LoadSettings()
     {
         Log.Info($"Attempting to load settings file...");
+        bool subscribersCalled = false;
         try
         {
             if (!File.Exists(fullFilePath))
@@ -39,6 +41,7 @@ public class SettingsFile
             Log.Info($"Successfully loaded settings file.");
 
             Log.Info($"Calling OnLoadSettings.");
+            subscribersCalled = true;
             if (OnLoadSettings != null)
             {
                 OnLoadSettings(recoveredSettings);
@@ -47,10 +50,8 @@ public class SettingsFile
             
 
         }
-        catch (Exception ex)
+        catch (Exception ex) when (!subscribersCalled)
         {
-            // The subscriber calls sit inside the try. If a subscriber throws, control lands here
-            // too, and the subscribers are called a second time, with defaults.
             Log.Error($"Failed to load configuration file.\n{ex.Message}");
             if (OnLoadSettings != null)
             {

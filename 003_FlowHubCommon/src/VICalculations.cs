@@ -58,6 +58,11 @@ public static class VICalculations
             VIEntry matchingVisc = GetLAndHValues(viscAt100, viTable);
             L = matchingVisc.L;
             H = matchingVisc.H;
+            // A viscosity outside the table has no L and H, and so no index.
+            if (L == 0 && H == 0)
+            {
+                return double.NaN;
+            }
         }
         
         double outputViscosityIndex;
@@ -100,7 +105,7 @@ public static class VICalculations
         VIEntry? moreVisc = viTable.VIEntries.FirstOrDefault(x => x.KV > viscosity);
         VIEntry? lessVisc = viTable.VIEntries.LastOrDefault(x => x.KV < viscosity);
         // A viscosity below the first row or above the last returns a new default VIEntry instead
-        // of extrapolating. CalculateVI then continues with that entry's default L and H.
+        // of extrapolating. CalculateVI then returns NaN for that entry's zero L and H.
         if (moreVisc == null || lessVisc == null)
         {
             Cannonlog.Log.Error($"Could not extrapolate data for viscosity {viscosity}");

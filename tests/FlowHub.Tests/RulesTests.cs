@@ -40,7 +40,7 @@ public class RulesTests
     }
 
     [Fact]
-    public void CalculateVIUsesTheTableRowsBetweenThemAndTheFormulaAbove70()
+    public void CalculateVIUsesTheTableRowsBetweenThemAndTheFormulaAbove70AndNaNOutsideTheTable()
     {
         VITable table = System.Text.Json.JsonSerializer.Deserialize<VITable>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "VITable.json")))!;
 
@@ -48,6 +48,7 @@ public class RulesTests
         Assert.Equal(192, VICalculations.CalculateVI(10, 50, table));
         Assert.Equal(92, VICalculations.CalculateVI(8.86, 73.3, table));
         Assert.Equal(50, VICalculations.CalculateVI(80, 4116.14, table));
+        Assert.True(double.IsNaN(VICalculations.CalculateVI(1.5, 10, table)));
     }
 
     [Fact]
@@ -59,6 +60,23 @@ public class RulesTests
         Assert.Equal(2.5.ToString("0.00"), SignificantDigits.ToString(2.5, 3));
         Assert.Equal(0.0012.ToString("0.0000"), SignificantDigits.ToString(0.0012345, 2));
         Assert.Equal("120000", SignificantDigits.ToString(123456, 2));
+    }
+
+    [Fact]
+    public void LoadSettingsHandsTheLoadedSettingsOnOnceAndLeavesASubscribersExceptionToTheCaller()
+    {
+        using WorkingFolder folder = new();
+        SettingsFile file = new("Settings.json");
+        Settings saved = new();
+        saved.InstrumentConnections.Add(new InstrumentConnection { Name = "Lab 1" });
+        file.SaveSettings(saved);
+        List<Settings> received = [];
+        file.SubscribeToOnLoadSettings(received.Add);
+        file.SubscribeToOnLoadSettings(x => throw new InvalidOperationException());
+
+        Assert.Throws<InvalidOperationException>(file.LoadSettings);
+
+        Assert.Equal("Lab 1", Assert.Single(received).InstrumentConnections.Single().Name);
     }
 
     [Fact]
