@@ -41,7 +41,7 @@ namespace FlowHubGUI.Pages {
         }
 
         private void CheckBox_Changed(object sender, RoutedEventArgs e) {
-            viewModel.GetSamplesFromDB();
+            UpdateSamples();
         }
 
         private void DateTimeSelectorClose_Button_Click(object sender, RoutedEventArgs e) {
@@ -118,7 +118,7 @@ namespace FlowHubGUI.Pages {
         }
 
         private void SaveFile_Click(object sender, RoutedEventArgs e) {
-            System.Windows.Forms.SaveFileDialog saveFileDialog = new() {
+            using System.Windows.Forms.SaveFileDialog saveFileDialog = new() {
                 DefaultExt = "csv",
                 Filter = "CSV files (*.csv)|*.csv|All files (*.*)|*.*"
             };

@@ -251,10 +251,10 @@ public partial class OutputFormat : Page
     {
         var fileName = viewModel.NetworkFileName.Unboxed;
 
-        System.Windows.Forms.SaveFileDialog dialog = new System.Windows.Forms.SaveFileDialog()
+        using System.Windows.Forms.SaveFileDialog dialog = new System.Windows.Forms.SaveFileDialog()
         {
             FileName = fileName,
-            InitialDirectory = fileName,
+            InitialDirectory = System.IO.Path.GetDirectoryName(fileName),
             DefaultExt = "csv",
             Filter = "CSV files (*.csv)|*.csv|All files (*.*)|*.*",
             OverwritePrompt = false,

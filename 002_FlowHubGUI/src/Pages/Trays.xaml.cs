@@ -65,7 +65,7 @@ public partial class Trays : Page
     /// </summary>
     private void Template_Button_Click(object sender, RoutedEventArgs e)
     {
-        System.Windows.Forms.SaveFileDialog dialog = new System.Windows.Forms.SaveFileDialog()
+        using System.Windows.Forms.SaveFileDialog dialog = new System.Windows.Forms.SaveFileDialog()
         {
             DefaultExt = "csv",
             Filter = "CSV files (*.csv)|*.csv|All files (*.*)|*.*"

@@ -4,6 +4,7 @@
  * ModifyNetworkPathIfNecessary then swaps the path's root for the remote name when that root is
  * mapped.
  */
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -13,19 +14,23 @@ namespace FlowHubGUI.Utilities {
     public static class NetworkUtilities {
         public static Dictionary<string, string> LoadUNCDrives() {
             // find the network drives mapped
-            ManagementObjectSearcher foldersSŕch = new ManagementObjectSearcher("SELECT RemoteName, LocalName FROM Win32_NetworkConnection");
-            Dictionary<string, string> driveMappings = new();
-            foreach (ManagementObject managementObject in foldersSŕch.Get().OfType<ManagementObject>()) {
-                object localPathObj = managementObject["LocalName"];
+            using ManagementObjectSearcher foldersSŕch = new ManagementObjectSearcher("SELECT RemoteName, LocalName FROM Win32_NetworkConnection");
+            using ManagementObjectCollection connections = foldersSŕch.Get();
+            // Drive letters are matched in either case, so "z:" finds the "Z:" mapping.
+            Dictionary<string, string> driveMappings = new(StringComparer.OrdinalIgnoreCase);
+            foreach (ManagementObject managementObject in connections.OfType<ManagementObject>()) {
+                using (managementObject) {
+                    object localPathObj = managementObject["LocalName"];
 
-                // The driver may be mapped to a point in file.
-                if (object.Equals(localPathObj, null)) {
-                    continue;
+                    // The driver may be mapped to a point in file.
+                    if (object.Equals(localPathObj, null)) {
+                        continue;
+                    }
+
+                    // Connections without a local name were skipped above. Dictionary.Add throws if
+                    // the same LocalName appears twice.
+                    driveMappings.Add(localPathObj.ToString(), managementObject["RemoteName"].ToString());
                 }
-
-                // Connections without a local name were skipped above. Dictionary.Add throws if
-                // the same LocalName appears twice.
-                driveMappings.Add(localPathObj.ToString(), managementObject["RemoteName"].ToString());
             }
 
             return driveMappings;

@@ -10,7 +10,7 @@ namespace FlowHubGUI.Utilities {
     public class ServiceControl {
         public static bool Restart(string serviceName, out string errorMessage) {
             errorMessage = "";
-            ServiceController service = new(serviceName);
+            using ServiceController service = new(serviceName);
 
             try {
                 int ticks = Environment.TickCount;
@@ -35,7 +35,7 @@ namespace FlowHubGUI.Utilities {
 
         public static bool Start(string serviceName, out string errorMessage) {
             errorMessage = "";
-            ServiceController service = new ServiceController(serviceName);
+            using ServiceController service = new ServiceController(serviceName);
 
             try {
                 TimeSpan timeout = TimeSpan.FromMilliseconds(5000);
@@ -51,7 +51,7 @@ namespace FlowHubGUI.Utilities {
 
         public static bool Stop(string serviceName, out string errorMessage) {
             errorMessage = "";
-            ServiceController service = new(serviceName);
+            using ServiceController service = new(serviceName);
 
             try {
                 TimeSpan timeout = TimeSpan.FromMilliseconds(5000);

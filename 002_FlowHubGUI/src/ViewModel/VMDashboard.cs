@@ -5,8 +5,8 @@
  * builds a query narrowed by time span, check-standard flag and name, counts it, orders it newest
  * first and pulls one page, which is rounded per the schema for display. CreateCSVString reuses
  * the unpaged ordered query from the last fetch to write every matching sample as delimited text.
- * It therefore needs GetSamplesFromDB to have run first, and both paths read the shared settings
- * and ActiveInstrument state.
+ * It therefore needs GetSamplesFromDB to have run first and succeeded, and both paths read the
+ * shared settings and ActiveInstrument state.
  */
 using System;
 using System.Collections.Generic;
@@ -124,7 +124,7 @@ namespace FlowHubGUI.ViewModel
             // expand when this header line exists.
             if (DashboardSettings.IncludeHeadersInCustom.Unboxed)
             {
-                GenerateCSVHeaders();
+                GenerateCSVHeaders(dataSchema.Delimiter);
             }
 
             GetFormattedSamplesAndAppendToSB(dataSchema);
@@ -148,9 +148,8 @@ namespace FlowHubGUI.ViewModel
             ColumnConfig = GetAllColumns(ActiveDataFields);
             NotifyPropertyChanged(nameof(ColumnConfig));
 
-            // Needs a schema for the active instrument, since First throws when none matches; the
-            // samples are rounded in place, so DashboardSamples holds the formatted values
-            // afterwards.
+            // Without a schema for the active instrument the samples are left as they are; otherwise
+            // they are rounded in place, so DashboardSamples holds the formatted values afterwards.
             List<DashboardSample> formattedSamples = CreateFormattedSamples(settings.DataSchemas, DashboardSamples);
 
             // Index of the first shown row, for example page 3 at 100 per page gives 3*100-100+1 =
@@ -374,7 +373,11 @@ namespace FlowHubGUI.ViewModel
 
         private List<DashboardSample> CreateFormattedSamples(List<InstrumentDataFields> dataSchemas, List<DashboardSample> samples)
         {
-            InstrumentDataFields dataSchema = dataSchemas.First(inst => inst.InstrumentType == ActiveInstrument.Unboxed);
+            InstrumentDataFields? dataSchema = dataSchemas.FirstOrDefault(inst => inst.InstrumentType == ActiveInstrument.Unboxed);
+            if (dataSchema == null)
+            {
+                return samples;
+            }
 
             // Reflection is done once per call and shared by every sample.
             List<PropertyInfo> properties = typeof(DashboardSample).GetProperties().ToList();
@@ -427,17 +430,17 @@ namespace FlowHubGUI.ViewModel
         }
 
         /// <summary>
-        /// Headers are always joined with commas, whatever the schema delimiter, and every header,
+        /// Headers are joined with the schema delimiter, as the data rows are, and every header,
         /// the last included, is followed by one.
         /// </summary>
-        private void GenerateCSVHeaders()
+        private void GenerateCSVHeaders(string delimiter)
         {
             StringBuilder csvLine = new StringBuilder();
 
             foreach (Column col in ColumnConfig!)
             {
                 string propName = col.Header;
-                csvLine.Append(propName).Append(',');
+                csvLine.Append(propName).Append(delimiter);
             }
             CSVExportStringBuilder.AppendLine(csvLine.ToString());
         }
@@ -550,7 +553,7 @@ namespace FlowHubGUI.ViewModel
         /// <summary>
         /// Expands each list header into one header per determination; for example, 3 efflux
         /// determinations with ";" give "EffluxTime1;EffluxTime2;EffluxTime3;". The search text is
-        /// the padded header plus the comma GenerateCSVHeaders adds, which data rows do not
+        /// the padded header plus the delimiter GenerateCSVHeaders adds, which data rows do not
         /// contain.
         /// </summary>
         private void ReplaceHeaderWithList(InstrumentDataFields dataSchema)
@@ -567,7 +570,7 @@ namespace FlowHubGUI.ViewModel
                     sb.Append($"EffluxTime{i}");
                     sb.Append($"{dataSchema.Delimiter}");
                 }
-                CSVExportStringBuilder.Replace("EffluxTimeList ,", sb.ToString());
+                CSVExportStringBuilder.Replace($"EffluxTimeList {dataSchema.Delimiter}", sb.ToString());
                 // Cleared so the viscosity headers do not follow the efflux ones.
                 sb.Clear();
             }
@@ -580,17 +583,19 @@ namespace FlowHubGUI.ViewModel
                     sb.Append($"Viscosity{i}");
                     sb.Append($"{dataSchema.Delimiter}");
                 }
-                CSVExportStringBuilder.Replace("ViscosityList ,", sb.ToString());
+                CSVExportStringBuilder.Replace($"ViscosityList {dataSchema.Delimiter}", sb.ToString());
             }
         }
         /// <summary>
-        /// MaxPage stays at 1 so the pager still shows one page when nothing could be loaded.
+        /// MaxPage stays at 1 so the pager still shows one page when nothing could be loaded. The
+        /// query of an earlier fetch is dropped, so no export writes it.
         /// </summary>
         private void SetDashboardToDefaults()
         {
             NumberOfSamples.Unboxed = 0;
             DashboardSamples = new List<DashboardSample>();
             MaxPage.Unboxed = 1;
+            AllQSamplesOrdered = null;
         }
 
         private void SetSamplesAndGetCount(IQueryable<DashboardSample>? tempQSamples)
@@ -638,6 +643,7 @@ namespace FlowHubGUI.ViewModel
                 return;
             }
             SelectedInstrumentName.Unboxed = firstName;
+            UpdateInstrumentType();
         }
 
         private void UpdateInstrumentDataFields()
@@ -688,8 +694,8 @@ namespace FlowHubGUI.ViewModel
                 }
             }
 
-            // Each settings load moves the selection back to the first instrument, but
-            // ActiveInstrument changes only in UpdateInstrumentType.
+            // Each settings load moves the selection back to the first instrument, and
+            // ActiveInstrument and the data fields to its type.
             SetSelectedInstrumentToFirst();
             ReloadDataFields(settings);
         }

@@ -184,6 +184,12 @@ public class VMInstruments : ObservableObject
             // rebuilds Instruments.
             settingsFile.LoadSettings();
         }
+        else
+        {
+            // The change stays in memory, so Instruments is rebuilt from it to keep the indices
+            // in step.
+            UpdateInstruments(settings);
+        }
 
         return success;
     }

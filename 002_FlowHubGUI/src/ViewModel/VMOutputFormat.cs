@@ -398,11 +398,15 @@ public class VMOutputFormat : ObservableObject
 
         bool settingsFileWasSaved = settingsFile.SaveSettings(settings);
 
-        // Reloading only on success means a failed save leaves the edit in the in-memory settings
-        // while the bound lists keep their earlier contents.
+        // A failed save leaves the edit in the in-memory settings, so the bound lists are rebuilt
+        // from them to keep the indices in step.
         if (settingsFileWasSaved)
         {
             settingsFile.LoadSettings();
+        }
+        else
+        {
+            ReloadDataFields(settings);
         }
 
         return settingsFileWasSaved;

@@ -163,7 +163,7 @@ public class VMTrays : ObservableObject
             return false;
         }
 
-        formattedKnownKv = Convert.ToDouble(knownKV);
+        formattedKnownKv = Convert.ToDouble(knownKV, CultureInfo.InvariantCulture);
 
         if (formattedKnownKv <= 0)
         {
@@ -702,13 +702,14 @@ public class VMTrays : ObservableObject
         }
 
         SelectedInstrumentName.Unboxed = selName;
+        UpdateInstrumentType();
     }
 
     /// <summary>
     /// Rebuilds Instruments from the new settings. InstrumentNames is updated in place instead:
     /// missing names are added, and names no longer configured are removed, walking backwards so
     /// removals don't shift the indexes still to visit. It then selects the first configured
-    /// connection, replacing any earlier selection.
+    /// connection and its type, replacing any earlier selection.
     /// </summary>
     private void UpdateInstruments(Settings settings)
     {

@@ -112,7 +112,7 @@ public class VMVIMatch
             return;
         }
 
-        records.OrderByDescending(x => x.TimeCompleted);
+        records = records.OrderByDescending(x => x.TimeCompleted);
         foreach (var sample in records)
         {
             if (sample.TimeCompleted < timeCutoff)
