@@ -87,13 +87,13 @@ public partial class OutputFormat : Page
     /// </summary>
     private void ConfirmButtonClick(object sender, RoutedEventArgs e)
     {
-        var sdt_text = txtDecimals.Text;
+        var decimalsText = txtDecimals.Text;
 
         if (SigFigSelector.IsChecked.Value)
         {
-            if (Int32.TryParse(sdt_text, out var sigdt) && sigdt <= 20 && sigdt >= 1)
+            if (Int32.TryParse(decimalsText, out var sigFigs) && sigFigs <= 20 && sigFigs >= 1)
             {
-                viewModel.DragDataField.Unboxed.DecimalPlaces = sigdt;
+                viewModel.DragDataField.Unboxed.DecimalPlaces = sigFigs;
             }
             else
             {
@@ -103,9 +103,9 @@ public partial class OutputFormat : Page
         }
         else
         {
-            if (Int32.TryParse(sdt_text, out var dt) && dt <= 20 && dt >= 0)
+            if (Int32.TryParse(decimalsText, out var decimals) && decimals <= 20 && decimals >= 0)
             {
-                viewModel.DragDataField.Unboxed.DecimalPlaces = dt;
+                viewModel.DragDataField.Unboxed.DecimalPlaces = decimals;
             }
             else
             {

@@ -14,8 +14,8 @@ namespace FlowHubGUI.Utilities {
     public static class NetworkUtilities {
         public static Dictionary<string, string> LoadUNCDrives() {
             // find the network drives mapped
-            using ManagementObjectSearcher foldersSŕch = new ManagementObjectSearcher("SELECT RemoteName, LocalName FROM Win32_NetworkConnection");
-            using ManagementObjectCollection connections = foldersSŕch.Get();
+            using ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT RemoteName, LocalName FROM Win32_NetworkConnection");
+            using ManagementObjectCollection connections = searcher.Get();
             // Drive letters are matched in either case, so "z:" finds the "Z:" mapping.
             Dictionary<string, string> driveMappings = new(StringComparer.OrdinalIgnoreCase);
             foreach (ManagementObject managementObject in connections.OfType<ManagementObject>()) {

@@ -46,7 +46,7 @@ namespace FlowHubGUI.ViewModel
         public ObservableCollection<DataField> ActiveDataFields { get; set; } = new ObservableCollection<DataField>();
 
         public Bindable<InstrumentTypes> ActiveInstrument { get; } =
-            new((InstrumentTypes)InstrumentTypes.None);
+            new(InstrumentTypes.None);
 
         /// <summary>
         /// The whole filtered result, newest first and without paging; the export walks this, not

@@ -504,8 +504,7 @@ public class VMTrays : ObservableObject
         try
         {
             using var f = File.OpenRead(fileName);
-            var canRead = f.CanRead;
-            return canRead;
+            return f.CanRead;
         }
         catch (Exception err)
         {
@@ -638,13 +637,12 @@ public class VMTrays : ObservableObject
     /// </summary>
     private static int GetMaxSamplePositions(InstrumentTypes instType)
     {
-        var temp = instType switch
+        return instType switch
         {
             InstrumentTypes.ASTM => 20,
             InstrumentTypes.VF => 96,
             _ => 0,
         };
-        return temp;
     }
 
     /// <summary>

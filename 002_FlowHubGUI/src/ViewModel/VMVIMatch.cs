@@ -206,9 +206,7 @@ public class VMVIMatch
             }
         }
 
-        var result = VIHelper.FindMatches(m100, m40, false, settings, out _).AsEnumerable().Reverse().ToList();
-
-        return result;
+        return VIHelper.FindMatches(m100, m40, false, settings, out _).AsEnumerable().Reverse().ToList();
     }
 
     /// <summary>
