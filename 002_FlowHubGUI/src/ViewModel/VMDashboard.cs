@@ -356,15 +356,15 @@ namespace FlowHubGUI.ViewModel
                 else if (dataField.Name == "ViscosityList" || dataField.Name == "EffluxTimeList")
                 {
                     List<double> tempList = (List<double>)propInfo.GetValue(sample)!;
-                    List<double> tryList = new();
+                    List<double> roundedList = new();
                     for (int i = 0; i < tempList.Count; i++)
                     {
                         string formattedDouble = FormattedDouble(dataField.IsUsingSigFigs, dataField.DecimalPlaces, tempList[i]);
-                        tryList.Add(double.Parse(formattedDouble));
+                        roundedList.Add(double.Parse(formattedDouble));
                     }
 
                     // A new rounded list replaces the original rather than editing it.
-                    propInfo.SetValue(sample, tryList);
+                    propInfo.SetValue(sample, roundedList);
                 }
             }
 
