@@ -19,7 +19,7 @@ namespace ResultsRetrieval
     public class PollInstruments
     {
         private const string fullBlackListPath = "c:\\ProgramData\\DaldaTec\\FlowHub\\BlackList.json";
-        private const string fullLastRecievedFilePath = "c:\\ProgramData\\DaldaTec\\FlowHub\\LastRetrieved.json";
+        private const string fullLastRetrievedFilePath = "c:\\ProgramData\\DaldaTec\\FlowHub\\LastRetrieved.json";
         private const string fullSettingsFilePath = "c:\\ProgramData\\DaldaTec\\FlowHub\\Settings.json";
         private readonly FlowHubCommon.SettingsFile settingsFile;
         private FlowHubCommon.Models.BlackList blackList;
@@ -75,7 +75,7 @@ namespace ResultsRetrieval
         /// </summary>
         public bool Run()
         {
-            lastRetrievedFile = new(fullLastRecievedFilePath);
+            lastRetrievedFile = new(fullLastRetrievedFilePath);
 
             lastRetrieved = lastRetrievedFile.LoadLastRetrieved();
             if (lastRetrieved == null)
@@ -253,7 +253,6 @@ namespace ResultsRetrieval
                 }
             }
 
-            string fullFilePath = fileLocation;
             Log.Info("network file location: " + fileLocation);
 
             string headers = "";
@@ -282,7 +281,7 @@ namespace ResultsRetrieval
                 sampleFieldNames.Add(property.Name);
             }
 
-            if (!OutputSamplesToFile(fullFilePath, results.FormattedOutput, headers, sampleFieldNames))
+            if (!OutputSamplesToFile(fileLocation, results.FormattedOutput, headers, sampleFieldNames))
             {
                 Log.Error("Output to file for " + conn.Name + " failed.");
                 return;

@@ -32,7 +32,7 @@ namespace ResultsRetrieval
         /// </summary>
         public static bool WithinTheWhileLoop(Func<bool> mainRoutine, int forcedSleepMs, int mainRoutineTimeoutMs)
         {
-            DateTime beforeMainRoutineMs = DateTime.Now;
+            DateTime beforeMainRoutine = DateTime.Now;
             Log.Info("\n*********************** RESULTS RETRIEVAL *************************");
             Log.Info("\n*********************** MAIN ROUTINE START *************************");
 
@@ -59,9 +59,9 @@ namespace ResultsRetrieval
                 mainRoutineSuccess = false;
             }
 
-            TimeSpan timeElapsedInMs = DateTime.Now - beforeMainRoutineMs;
+            TimeSpan timeElapsed = DateTime.Now - beforeMainRoutine;
             // A routine taking 12000 ms leaves 18000 ms of sleep; past 30000 ms, no sleep happens.
-            int remainingSleepMs = forcedSleepMs - (int)timeElapsedInMs.TotalMilliseconds;
+            int remainingSleepMs = forcedSleepMs - (int)timeElapsed.TotalMilliseconds;
 
             if (remainingSleepMs > 0)
             {

@@ -20,9 +20,9 @@ public static class VICalculations
 
         double reqTempK = requestedTemp + 273.15;
 
-        double inverseLogHighTemp = Math.Log(highTempK, 10);
-        double inverseLogLowTemp = Math.Log(lowTempK, 10);
-        double inverseLogRequestedTemp = Math.Log(reqTempK, 10);
+        double logHighTemp = Math.Log(highTempK, 10);
+        double logLowTemp = Math.Log(lowTempK, 10);
+        double logRequestedTemp = Math.Log(reqTempK, 10);
 
         double zHighVisc = CalculateZ(highVisc);
         double zLowVisc = CalculateZ(lowVisc);
@@ -30,8 +30,8 @@ public static class VICalculations
         // The slope is the Z difference over the reversed log-temperature difference, so the next
         // line subtracts m times the requested log temperature. Equal high and low temperatures
         // make this a division by zero.
-        m = (zHighVisc - zLowVisc) / (inverseLogLowTemp - inverseLogHighTemp);
-        double z = zLowVisc + m * inverseLogLowTemp - m * inverseLogRequestedTemp;
+        m = (zHighVisc - zLowVisc) / (logLowTemp - logHighTemp);
+        double z = zLowVisc + m * logLowTemp - m * logRequestedTemp;
 
         // This undoes the double log and the 0.7 offset. The next line removes a small exponential
         // correction, much as CalculateZ adds one.

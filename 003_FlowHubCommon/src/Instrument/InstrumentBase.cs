@@ -163,13 +163,13 @@ namespace FlowHubCommon.Instrument
                 return results;
             }
 
-            // timePlus24 holds the time one day before lastRetrievedDate, so samples already
+            // windowStart holds the time one day before lastRetrievedDate, so samples already
             // exported still feed the match lists. Example: lastRetrievedDate 10:00 on the 2nd
             // gives a window starting at 10:00 on the 1st.
-            DateTime timePlus24 = lastRetrievedDate.AddDays(-1);
+            DateTime windowStart = lastRetrievedDate.AddDays(-1);
             // The collection expression runs the query once, so the checks, filters and casts
             // below all use the same in-memory list.
-            List<UltraVisSample> allSamples = [.. ((IDatabaseQuery<UltraVisSample>)(object)databaseQuery).GetQueryable().Where(x => x.TimeCompleted > timePlus24)];
+            List<UltraVisSample> allSamples = [.. ((IDatabaseQuery<UltraVisSample>)(object)databaseQuery).GetQueryable().Where(x => x.TimeCompleted > windowStart)];
             bool success = true;
 
             // An empty window ends the run unsuccessful, with a default DateTime in place of a

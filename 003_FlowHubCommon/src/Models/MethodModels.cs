@@ -5,8 +5,6 @@
  * is a record holding only simple values, so two washes with equal settings compare equal. The
  * other types compare by reference.
  */
-using System.Reflection.Metadata.Ecma335;
-
 namespace FlowHubCommon.Models;
 public class AdvancedParamsModel
 {
